@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Media;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -329,8 +329,12 @@ namespace PianoTouch
         private void listView1_MouseUp(object sender, MouseButtonEventArgs e)
         {
             listbox1.Visibility = Visibility.Hidden;
-            // SelectedItem is null if the click landed on the list without selecting anything, and
-            // ToString on it then throws.
+            // SelectedItem is null if the click landed on the list without selecting anything; the
+            // instrument then stays as it was.
+            if (listbox1.SelectedItem == null)
+            {
+                return;
+            }
             int num = melodyColors[ listbox1.SelectedItem.ToString() ];
             this.midiout.SetInstrument(0, num);
         }
