@@ -29,14 +29,14 @@ namespace PianoTouch
         /// <summary>
         /// Zero until Open fills it; every message below is sent to this handle.
         /// </summary>
-        private int handle;
+        private IntPtr handle;
         /// <summary>
         /// midi 打开
         /// </summary>
 
         [DllImport("winmm.dll")]
         private static extern Int32 midiOutOpen(
-          ref Int32 handle,//返回句柄
+          ref IntPtr handle,//返回句柄
           Int32 deviceID,//midi 设备ID编号,-1为MIDI_MAPPER(采用默认midi设备端口)
           IntPtr proc,//回调函数地址
           Int32 instance,//回调函数的另一操作
@@ -44,10 +44,10 @@ namespace PianoTouch
         );
 
         [DllImport("winmm.dll")]
-        private static extern Int32 midiOutClose(Int32 handle);
+        private static extern Int32 midiOutClose(IntPtr handle);
 
         [DllImport("winmm.dll")]
-        private static extern Int32 midiOutShortMsg(Int32 handle, UInt32 message);//message:消息类型
+        private static extern Int32 midiOutShortMsg(IntPtr handle, UInt32 message);//message:消息类型
 
         /// <summary>
         /// 将当前延时队列清除
@@ -55,7 +55,7 @@ namespace PianoTouch
         [DllImport("winmm.dll")]
         protected static extern Int32
          midiOutReset(
-            Int32 handle // midi出句柄
+            IntPtr handle // midi出句柄
             );
 
         /// <summary>

@@ -225,6 +225,12 @@ namespace PianoTouch
             // restores the black fill. B0Key's "-1,0" gives note 59.
             String[] positions = button.Tag.ToString().Split(',');
             int pos = int.Parse(positions[0]);
+            // A touch placed on a key raises TouchEnter as well as TouchDown; a key that already
+            // sounds is not pressed again.
+            if (button.Fill == selectBrush)
+            {
+                return;
+            }
             // Channel 0 and velocity 127 are fixed. The same 60 + pos note must be passed to Stop
             // on release, or the note keeps sounding.
             midiout.Play(0, 60 + pos, 127);
@@ -241,6 +247,11 @@ namespace PianoTouch
         {
             String[] positions = button.Tag.ToString().Split(',');
             int pos = int.Parse(positions[0]);
+            // Likewise TouchUp and TouchLeave both release it; only the first release counts.
+            if (button.Fill != selectBrush)
+            {
+                return;
+            }
             midiout.Stop(0, 60 + pos);
             if (startTime != 0)
             {
@@ -300,12 +311,16 @@ namespace PianoTouch
             // Mouse input uses a fixed id of 1. The id parameter is not used by PianoKeyDown or
             // PianoKeyUp.
             this.PianoKeyDown(1, rect);
+            // The key keeps the mouse until the button is released, so the release reaches this
+            // key even when the pointer has been dragged off it.
+            rect.CaptureMouse();
         }
 
         private void key_MouseUp(object sender, MouseButtonEventArgs e)
         {
             Rectangle rect = (Rectangle)sender;
             this.PianoKeyUp(1, rect);
+            rect.ReleaseMouseCapture();
         }
 
         private void melodyColorsGallery_SelectionChanged(object sender,
@@ -379,6 +394,11 @@ namespace PianoTouch
             // to -1 ends playback, so this one handler serves both modes.
             startTime = 0;
             timer.Stop();
+            // A note that playback has pressed but not yet released is silenced.
+            if (playPointer != -1)
+            {
+                midiout.Reset();
+            }
             playPointer = -1;
             this.playButton.IsEnabled = true;
             this.recordButton.IsEnabled = true;
