@@ -71,7 +71,7 @@ namespace PianoTouch
         public void Open(int port)
         {
             // No callback is given, so the callback address and flags stay zero.
-            Int32 result = midiOutOpen(ref handle, port, IntPtr.Zero, 0, 0);//作用是返回一个int型句柄handle，port为midi接口标识符
+            midiOutOpen(ref handle, port, IntPtr.Zero, 0, 0);//作用是返回一个int型句柄handle，port为midi接口标识符
         }
 
         public void Close()
@@ -118,7 +118,6 @@ namespace PianoTouch
             // The velocity byte stays 0. The channel and tone must match those passed to Play.
             message += (uint)(0x80 + channel); //结束播放 
             message += (uint)(0x100 * tone);
-            message = (uint)(message);
 
             midiOutShortMsg(handle, message);
         }
