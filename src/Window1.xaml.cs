@@ -341,7 +341,7 @@ namespace PianoTouch
                                      ? Visibility.Hidden : Visibility.Visible;
         }
 
-        private void listView1_MouseUp(object sender, MouseButtonEventArgs e)
+        private void listbox1_MouseUp(object sender, MouseButtonEventArgs e)
         {
             listbox1.Visibility = Visibility.Hidden;
             // SelectedItem is null if the click landed on the list without selecting anything; the
