@@ -71,7 +71,7 @@ namespace PianoTouch
         public void Open(int port)
         {
             // No callback is given, so the callback address and flags stay zero.
-            midiOutOpen(ref handle, port, IntPtr.Zero, 0, 0);//作用是返回一个int型句柄handle，port为midi接口标识符
+            midiOutOpen(ref handle, port, IntPtr.Zero, 0, 0);//作用是返回一个句柄handle，port为midi接口标识符
         }
 
         public void Close()
